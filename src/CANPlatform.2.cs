@@ -993,7 +993,7 @@ namespace torneTec.PlatformObjects
 
         [LocalizableCategory("Category_CANSettings_DisplayString",
             "torneTec.PlatformObjects.CAN.Resources.CanResources",
-            "torneTec.PlatformBase", 27000)]
+            "torneTec.PlatformBase", 28000)]
         [LocalizableDisplayName("Property_CANSettings_DisplayString",
                                 "torneTec.PlatformObjects.CAN.Resources.CanResources",
                                 "torneTec.PlatformBase")]

@@ -8,6 +8,7 @@ using torneTec.InterfaceDefinitions.PlatformManagement;
 using torneTec.PlatformManagement.Automation;
 using torneTec.PlatformObjects.Controls.InterfaceSelectionWizardPage;
 using torneTec.PlatformObjects.UITypeEditors;
+using torneTec.Visualization;
 using torneTec.Visualization.PropertyGrid;
 using Xunit;
 using Platform = torneTec.PlatformObjects.CANPlatform;
@@ -117,6 +118,8 @@ namespace CANPlatform.Tests
                          properties["InterfaceSearchAttributes"].Attributes.OfType<DependencyInvokeBindingAttribute>().Single().PropertyName);
             Assert.Equal("DAQ Settings", properties["DAQSettings"].Category);
             Assert.Equal("General Settings", properties["GeneralSettings"].Category);
+            var categories = properties.Cast<PropertyDescriptor>().SelectMany(p => p.Attributes.OfType<LocalizableCategoryAttribute>());
+            Assert.All(categories.GroupBy(c => c.Order / 1000), g => Assert.Single(g.Select(c => c.Category).Distinct()));
         }
 
         [Theory]
