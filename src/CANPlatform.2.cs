@@ -798,8 +798,8 @@ namespace torneTec.PlatformObjects
             // across the native boundary. The handles are freed as soon as the call returns, so
             // the device must resolve the pointers during CreateDaqProcessor and not keep them for
             // later.
-            var objHandle = GCHandle.Alloc(messageHandlerWrapper);
-            var provider = GCHandle.Alloc(variableDescriptionProvider);
+            var messageHandlerWrapperHandle = GCHandle.Alloc(messageHandlerWrapper);
+            var variableDescriptionProviderHandle = GCHandle.Alloc(variableDescriptionProvider);
 
             try
             {
@@ -809,15 +809,15 @@ namespace torneTec.PlatformObjects
 
                 if (creator != null)
                 {
-                    creator.CreateDaqProcessor(GCHandle.ToIntPtr(objHandle), GCHandle.ToIntPtr(provider));
+                    creator.CreateDaqProcessor(GCHandle.ToIntPtr(messageHandlerWrapperHandle), GCHandle.ToIntPtr(variableDescriptionProviderHandle));
                 }
             }
             finally
             {
                 // The finally block frees both handles even if CreateDaqProcessor throws, so they
                 // are never leaked.
-                objHandle.Free();
-                provider.Free();
+                messageHandlerWrapperHandle.Free();
+                variableDescriptionProviderHandle.Free();
             }
         }
 
