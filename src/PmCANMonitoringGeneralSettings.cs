@@ -51,7 +51,7 @@ namespace torneTec.PlatformObjects
                 }
                 // The flag stays set for the whole read and is cleared on dispose, even if the
                 // read throws.
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     // The cast makes the compiler use the BusPlatformGeneralSettings member, not
                     // any same-named member declared further down the hierarchy.
@@ -70,7 +70,7 @@ namespace torneTec.PlatformObjects
                 }
                 // The flag stays set for both the lock check and the write, so work triggered by
                 // the write runs while it is set.
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     // The lock is signalled only by a two-element array whose first entry is the
                     // boolean false. A missing value, another length or a non-boolean first entry
@@ -106,7 +106,7 @@ namespace torneTec.PlatformObjects
                     var method = (STAInvoker.STACallWrapper<System.Boolean>)Delegate.CreateDelegate(typeof(STAInvoker.STACallWrapper<System.Boolean>), this, "torneTec.PlatformManagement.Automation.IPmCANMonitoringGeneralSettings.get_EnablePlatform");
                     return m_STAInvoker.Call<System.Boolean>(method);
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     return ((Common.BusPlatformGeneralSettings)this).EnablePlatform;
                 }
@@ -119,7 +119,7 @@ namespace torneTec.PlatformObjects
                     m_STAInvoker.Call(method, value);
                     return;
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     object[] configurationAllowed = AppDomain.CurrentDomain.GetData("torneTec.PlatformManagement.Automation.ConfigurationAllowed") as object[];
                     if (configurationAllowed != null && configurationAllowed.Length == 2 && configurationAllowed[0] is Boolean && (Boolean)configurationAllowed[0] == false)
@@ -147,7 +147,7 @@ namespace torneTec.PlatformObjects
                     var method = (STAInvoker.STACallWrapper<System.Boolean>)Delegate.CreateDelegate(typeof(STAInvoker.STACallWrapper<System.Boolean>), this, "torneTec.PlatformManagement.Automation.IPmCANMonitoringGeneralSettings.get_EnableResynchronizePlatform");
                     return m_STAInvoker.Call<System.Boolean>(method);
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     return ((Common.BusPlatformGeneralSettings)this).EnableResynchronizePlatform;
                 }
@@ -160,7 +160,7 @@ namespace torneTec.PlatformObjects
                     m_STAInvoker.Call(method, value);
                     return;
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     object[] configurationAllowed = AppDomain.CurrentDomain.GetData("torneTec.PlatformManagement.Automation.ConfigurationAllowed") as object[];
                     if (configurationAllowed != null && configurationAllowed.Length == 2 && configurationAllowed[0] is Boolean && (Boolean)configurationAllowed[0] == false)
@@ -189,7 +189,7 @@ namespace torneTec.PlatformObjects
                     var method = (STAInvoker.STACallWrapper<System.Boolean>)Delegate.CreateDelegate(typeof(STAInvoker.STACallWrapper<System.Boolean>), this, "torneTec.PlatformManagement.Automation.IPmCANMonitoringGeneralSettings.get_ModelIsExecutedInRealTime");
                     return m_STAInvoker.Call<System.Boolean>(method);
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     // As with the setter, this reads the class member and does not recurse into
                     // the interface getter.
@@ -204,7 +204,7 @@ namespace torneTec.PlatformObjects
                     m_STAInvoker.Call(method, value);
                     return;
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     object[] configurationAllowed = AppDomain.CurrentDomain.GetData("torneTec.PlatformManagement.Automation.ConfigurationAllowed") as object[];
                     if (configurationAllowed != null && configurationAllowed.Length == 2 && configurationAllowed[0] is Boolean && (Boolean)configurationAllowed[0] == false)
@@ -235,7 +235,7 @@ namespace torneTec.PlatformObjects
                     var method = (STAInvoker.STACallWrapper<System.Boolean>)Delegate.CreateDelegate(typeof(STAInvoker.STACallWrapper<System.Boolean>), this, "torneTec.PlatformManagement.Automation.IPmCANMonitoringGeneralSettings.get_PreferSettingsFromVariableDescription");
                     return m_STAInvoker.Call<System.Boolean>(method);
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     return ((Common.BusPlatformGeneralSettings)this).PreferSettingsFromVariableDescription;
                 }
@@ -248,7 +248,7 @@ namespace torneTec.PlatformObjects
                     m_STAInvoker.Call(method, value);
                     return;
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     object[] configurationAllowed = AppDomain.CurrentDomain.GetData("torneTec.PlatformManagement.Automation.ConfigurationAllowed") as object[];
                     if (configurationAllowed != null && configurationAllowed.Length == 2 && configurationAllowed[0] is Boolean && (Boolean)configurationAllowed[0] == false)
@@ -276,7 +276,7 @@ namespace torneTec.PlatformObjects
                     var method = (STAInvoker.STACallWrapper<System.Boolean>)Delegate.CreateDelegate(typeof(STAInvoker.STACallWrapper<System.Boolean>), this, "torneTec.PlatformManagement.Automation.IPmCANMonitoringGeneralSettings.get_ReadSettingsFromVariableDescription");
                     return m_STAInvoker.Call<System.Boolean>(method);
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     return ((Common.BusPlatformGeneralSettings)this).ReadSettingsFromVariableDescription;
                 }
@@ -289,7 +289,7 @@ namespace torneTec.PlatformObjects
                     m_STAInvoker.Call(method, value);
                     return;
                 }
-                using (var automationFlag = new AutomationFlag(true))
+                using (new AutomationFlag(true))
                 {
                     object[] configurationAllowed = AppDomain.CurrentDomain.GetData("torneTec.PlatformManagement.Automation.ConfigurationAllowed") as object[];
                     if (configurationAllowed != null && configurationAllowed.Length == 2 && configurationAllowed[0] is Boolean && (Boolean)configurationAllowed[0] == false)
